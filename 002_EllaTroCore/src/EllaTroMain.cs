@@ -93,12 +93,12 @@ namespace EllaTro.Core
                 param5,
                 depoNo);
 
-            // With no document type the quick form opens unfiltered; otherwise it opens filtered
+            // With no document type the manager opens unfiltered; otherwise it opens filtered
             // to that type.
-            using (var form = string.IsNullOrWhiteSpace(belgeTipi)
-                ? new FrmPrintDesignQuick(parameters)
-                : new FrmPrintDesignQuick(belgeTipi, parameters))
+            using (var form = new FrmPrintDesignManager())
             {
+                form.SetBelgeTipi(belgeTipi);
+                form.SetInitialParameters(parameters);
                 if (baseForm != null)
                 {
                     // A topmost owner would cover a normal dialog, so the dialog inherits TopMost

@@ -820,8 +820,9 @@ namespace EllaTro.Core.Forms
             if (reload)
             {
                 LoadDesigns();
-                // LoadDesigns always selects the first row, so the saved design has to be selected
-                // again afterwards.
+                // LoadDesigns always selects and fills the first row, so the saved design has to be
+                // made current and selected again afterwards.
+                currentDesign = design;
                 ReselectCurrentDesign();
             }
 
