@@ -78,11 +78,9 @@ namespace EllaTro.Classes
                 client.SendTimeout = 10000;
                 try
                 {
-                    using (NetworkStream stream = client.GetStream())
-                    {
-                        HttpRequest request = ReadRequest(stream);
-                        Route(request, stream);
-                    }
+                    NetworkStream stream = client.GetStream();
+                    HttpRequest request = ReadRequest(stream);
+                    Route(request, stream);
                 }
                 catch (Exception ex)
                 {
