@@ -58,7 +58,7 @@ namespace DevExpress.XtraReports.UI
 
     public class BandCollection : List<DetailBand>
     {
-        public DetailBand this[BandKind kind] => Count > 0 ? this[0] : null;
+        public DetailBand this[BandKind kind] => Count > 0 ? base[0] : null;
     }
 
     public class ParameterCollection : List<Parameter>
