@@ -36,7 +36,7 @@ namespace DevExpress.XtraReports.UI
         {
             using (var form = new Form { Text = "Baskı Önizleme", Width = 900, Height = 600, StartPosition = FormStartPosition.CenterScreen })
             {
-                form.Controls.Add(new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, DataSource = report.GetBoundTable() });
+                form.Controls.Add(new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, DataSource = report.GetBoundTable() });
                 form.ShowDialog();
             }
         }
@@ -60,10 +60,11 @@ namespace DevExpress.XtraReports.UserDesigner
             Width = 800;
             Height = 600;
             StartPosition = FormStartPosition.CenterParent;
-            var split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 390 };
+            var split = new SplitContainer { Dock = DockStyle.Fill };
             split.Panel1.Controls.Add(reportGrid);
             split.Panel2.Controls.Add(bandGrid);
             Controls.Add(split);
+            split.SplitterDistance = ClientSize.Width / 2;
         }
 
         public void OpenReport(XtraReport report)

@@ -233,6 +233,7 @@ namespace EllaTro.Forms
             this.lblPayload.Name = "lblPayload";
             this.lblPayload.Size = new System.Drawing.Size(320, 40);
             this.lblPayload.TabIndex = 1;
+            this.lblPayload.UseMnemonic = false;
             // 
             // lblAgentStatus
             // 
