@@ -99,7 +99,7 @@ namespace SqlServerStandIn
                                 Send(stream, LoginResponse(message));
                                 break;
                             case 0x01: // SQL batch
-                                Send(stream, Execute(database, Encoding.Unicode.GetString(message, SkipHeaders(message), message.Length - SkipHeaders(message)), new Dictionary<string, object>(), false));
+                                Send(stream, Execute(database, BatchText(message), new Dictionary<string, object>(), false));
                                 break;
                             case 0x03: // RPC
                                 Send(stream, ExecuteRpc(database, message));
@@ -252,6 +252,12 @@ namespace SqlServerStandIn
         {
             // ALL_HEADERS starts with its own total length.
             return BitConverter.ToInt32(message, 0);
+        }
+
+        private static string BatchText(byte[] message)
+        {
+            var start = SkipHeaders(message);
+            return Encoding.Unicode.GetString(message, start, message.Length - start);
         }
 
         private byte[] ExecuteRpc(SqliteConnection database, byte[] message)

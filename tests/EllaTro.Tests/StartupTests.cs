@@ -91,14 +91,9 @@ namespace EllaTro.Tests
             using (var image = (System.Drawing.Bitmap)PairingQrCode.Create(payload))
             {
                 Assert.Equal(320, image.Width);
-                Assert.Equal(Color(System.Drawing.Color.White), Color(image.GetPixel(2, 2)));
-                Assert.Equal(Color(System.Drawing.Color.Black), Color(image.GetPixel(50, 50)));
+                Assert.Equal(System.Drawing.Color.White.ToArgb(), image.GetPixel(2, 2).ToArgb());
+                Assert.Equal(System.Drawing.Color.Black.ToArgb(), image.GetPixel(50, 50).ToArgb());
             }
-        }
-
-        private static int Color(System.Drawing.Color color)
-        {
-            return color.ToArgb();
         }
     }
 }

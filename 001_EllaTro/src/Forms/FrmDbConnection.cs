@@ -32,25 +32,29 @@ namespace EllaTro.Forms
             txtPassword.Text = settings.Password;
         }
 
+        /// <summary>
+        /// The entered values, or null after a warning when the server or database is blank.
+        /// </summary>
         private DatabaseConnectionSettings ReadSettings()
         {
-            return new DatabaseConnectionSettings
+            var settings = new DatabaseConnectionSettings
             {
                 Server = txtServer.Text.Trim(),
                 Database = txtDatabase.Text.Trim(),
                 UserName = txtUser.Text.Trim(),
                 Password = txtPassword.Text
             };
+            if (settings.IsConfigured())
+                return settings;
+            MessageBox.Show("Sunucu ve veritabanı adı zorunludur.", "Uyarı", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            return null;
         }
 
         private void btnTest_Click(object sender, EventArgs e)
         {
             var settings = ReadSettings();
-            if (!settings.IsConfigured())
-            {
-                MessageBox.Show("Sunucu ve veritabanı adı zorunludur.", "Uyarı", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            if (settings == null)
                 return;
-            }
 
             Cursor = Cursors.WaitCursor;
             bool ok = SqlHelper.TestConnection(settings.GetConnectionString());
@@ -64,11 +68,8 @@ namespace EllaTro.Forms
         private void btnTamam_Click(object sender, EventArgs e)
         {
             var settings = ReadSettings();
-            if (!settings.IsConfigured())
-            {
-                MessageBox.Show("Sunucu ve veritabanı adı zorunludur.", "Uyarı", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            if (settings == null)
                 return;
-            }
 
             try
             {
