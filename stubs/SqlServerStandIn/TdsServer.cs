@@ -486,7 +486,9 @@ namespace SqlServerStandIn
                 var row = new object[count];
                 for (var i = 0; i < count; i++)
                 {
-                    row[i] = Normalize(reader.GetValue(i));
+                    var value = reader.GetValue(i);
+                    // A column declared REAL comes as float; SQLite holds the full double.
+                    row[i] = Normalize(value is float ? reader.GetDouble(i) : value);
                     kinds[i] = Merge(kinds[i], row[i]);
                 }
                 rows.Add(row);
