@@ -46,7 +46,11 @@ namespace EllaTro.Core.Classes
             }
         }
 
-        public IList<PrintDesign> ImportFromFile(string filePath)
+        /// <summary>
+        /// When belgeTipi is given, each design of another type asks first whether to take it;
+        /// the default question is then asked for the type the design is saved under.
+        /// </summary>
+        public IList<PrintDesign> ImportFromFile(string filePath, string belgeTipi = null)
         {
             if (string.IsNullOrWhiteSpace(filePath))
             {
@@ -75,6 +79,16 @@ namespace EllaTro.Core.Classes
 
                 foreach (var design in package.Designs)
                 {
+                    if (!string.IsNullOrWhiteSpace(belgeTipi) &&
+                        !string.Equals(design.BelgeTipi, belgeTipi, StringComparison.OrdinalIgnoreCase))
+                    {
+                        var typeResult = MessageBox.Show($"Dosya {design.BelgeTipi} belge tipinde. Bu tasarımı {belgeTipi} olarak kaydetmek ister misiniz?",
+                            "Belge Tipi Farklı", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                        if (typeResult == DialogResult.Yes)
+                        {
+                            design.BelgeTipi = belgeTipi;
+                        }
+                    }
                     // HasAny reads the store again on every iteration, so designs saved earlier in
                     // this loop count as existing.
                     var hasAny = repository.HasAny(design.BelgeTipi);

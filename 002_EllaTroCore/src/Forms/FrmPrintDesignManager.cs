@@ -428,8 +428,8 @@ namespace EllaTro.Core.Forms
 
         /// <summary>
         /// When a type is entered, each imported design with another type asks whether to take the
-        /// entered type. With no type entered, designs keep their own. Each design is saved with
-        /// its own IsDefault flag.
+        /// entered type. With no type entered, designs keep their own. ImportFromFile asks both
+        /// questions and saves each design once.
         /// </summary>
         private void btnImport_Click(object sender, EventArgs e)
         {
@@ -441,24 +441,9 @@ namespace EllaTro.Core.Forms
 
             try
             {
-                var items = importExportService.ImportFromFile(dialog.FileName);
+                var items = importExportService.ImportFromFile(dialog.FileName, txtBelgeTipi.Text.Trim());
                 if (items.Count > 0)
                 {
-                    var currentBelge = txtBelgeTipi.Text.Trim();
-                    foreach (var item in items)
-                    {
-                        if (!string.Equals(item.BelgeTipi, currentBelge, StringComparison.OrdinalIgnoreCase) &&
-                            !string.IsNullOrWhiteSpace(currentBelge))
-                        {
-                            var result = MessageBox.Show($"Dosya {item.BelgeTipi} belge tipinde. Bu tasarımı {currentBelge} olarak kaydetmek ister misiniz?",
-                                "Belge Tipi Farklı", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-                            if (result == DialogResult.Yes)
-                            {
-                                item.BelgeTipi = currentBelge;
-                            }
-                        }
-                        repository.Save(item, item.IsDefault);
-                    }
                     LoadDesigns();
                 }
                 MessageBox.Show("Import tamamlandı.", "Bilgi", MessageBoxButtons.OK, MessageBoxIcon.Information);
