@@ -189,7 +189,7 @@ namespace EllaTro.Core.Forms
 
         /// <summary>
         /// If the user cancels the unsaved-changes prompt, the grid is moved back to the design
-        /// still shown in the detail fields.
+        /// still shown in the detail fields once the click is done, without asking again.
         /// </summary>
         private void dgvDesigns_SelectionChanged(object sender, EventArgs e)
         {
@@ -198,7 +198,14 @@ namespace EllaTro.Core.Forms
             {
                 if (!CheckDirtyBeforeSwitch())
                 {
-                    ReselectCurrentDesign();
+                    // One click can raise SelectionChanged more than once, and so does moving
+                    // back, so the handler stays detached until the grid is back.
+                    dgvDesigns.SelectionChanged -= dgvDesigns_SelectionChanged;
+                    BeginInvoke((Action)(() =>
+                    {
+                        ReselectCurrentDesign();
+                        dgvDesigns.SelectionChanged += dgvDesigns_SelectionChanged;
+                    }));
                     return;
                 }
                 FillDetail(item);
@@ -736,8 +743,16 @@ namespace EllaTro.Core.Forms
             if (result == DialogResult.Cancel) return false;
             if (result == DialogResult.Yes)
             {
-                // SQL'i kaydet
-                SaveCurrentDesign(null, true, false);
+                // SQL'i kaydet. The grid is still inside the click, so it is reloaded only once the
+                // click is done, with the design shown by then selected again.
+                SaveCurrentDesign(null, false, false);
+                BeginInvoke((Action)(() =>
+                {
+                    var shown = currentDesign;
+                    LoadDesigns();
+                    currentDesign = shown;
+                    ReselectCurrentDesign();
+                }));
             }
             else
             {
