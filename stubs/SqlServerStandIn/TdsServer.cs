@@ -578,7 +578,7 @@ namespace SqlServerStandIn
                 return (bool)value ? 1L : 0L;
             if (value is int || value is short || value is byte || value is sbyte || value is ushort || value is uint)
                 return Convert.ToInt64(value, CultureInfo.InvariantCulture);
-            if (value is float || value is decimal)
+            if (value is decimal)
                 return Convert.ToDouble(value, CultureInfo.InvariantCulture);
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
