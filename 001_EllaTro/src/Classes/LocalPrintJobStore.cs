@@ -83,7 +83,8 @@ namespace EllaTro.Classes
         }
         public LocalPrintJob Get(string jobId)
         {
-            if (string.IsNullOrWhiteSpace(jobId))
+            // An id that names a folder is not a job of this store, so no file outside it is read.
+            if (string.IsNullOrWhiteSpace(jobId) || Path.GetFileName(jobId) != jobId)
                 return null;
             lock (syncRoot)
             {
