@@ -213,7 +213,7 @@ try {{
                 New-Item -ItemType Directory -Path $targetDir -Force | Out-Null
             }}
             
-            Copy-Item $_.FullName -Destination $targetPath -Force
+            Copy-Item $_.FullName -Destination $targetPath -Force -ErrorAction Stop
         }}
     }}
     
