@@ -117,11 +117,11 @@ namespace EllaTro.Core.Classes
                 var package = LoadPackage();
 
                 var existing = package.Designs.FirstOrDefault(x =>
-                    string.Equals(x.BelgeTipi, design.BelgeTipi, StringComparison.OrdinalIgnoreCase) &&
-                    string.Equals(x.DesignName, design.DesignName, StringComparison.OrdinalIgnoreCase));
+                    string.Equals(x.BelgeTipi, design.BelgeTipi.Trim(), StringComparison.OrdinalIgnoreCase) &&
+                    string.Equals(x.DesignName, design.DesignName.Trim(), StringComparison.OrdinalIgnoreCase));
 
                 var hasDefault = package.Designs.Any(x =>
-                    string.Equals(x.BelgeTipi, design.BelgeTipi, StringComparison.OrdinalIgnoreCase) && x.IsDefault);
+                    string.Equals(x.BelgeTipi, design.BelgeTipi.Trim(), StringComparison.OrdinalIgnoreCase) && x.IsDefault);
 
                 // A design becomes default when forced, when its type has no default yet, or when
                 // it was already default.
