@@ -34,19 +34,24 @@ namespace EllaTro.Core.Classes
                 parameters = parameters ?? new PrintParameters();
                 parameters.AddToCommand(command);
 
-                // Only a connection this method opened is closed again, so a caller's already open
-                // connection stays open; if Fill throws, the one opened here is left open.
+                // Only a connection this method opened is closed again, also when Fill throws, so a
+                // caller's already open connection stays open.
                 var shouldClose = connection.State == ConnectionState.Closed;
                 if (shouldClose)
                     connection.Open();
 
-                using (var adapter = new SqlDataAdapter(command))
+                try
                 {
-                    adapter.Fill(data);
+                    using (var adapter = new SqlDataAdapter(command))
+                    {
+                        adapter.Fill(data);
+                    }
                 }
-
-                if (shouldClose)
-                    connection.Close();
+                finally
+                {
+                    if (shouldClose)
+                        connection.Close();
+                }
             }
 
             return data;
