@@ -362,8 +362,10 @@ namespace EllaTro.Core
                     // The document is built before the print dialog opens so the page range and
                     // page count are known.
                     report.CreateDocument();
-                    var printTool = new DevExpress.XtraReports.UI.ReportPrintTool(report, false);
-                    printTool.PrintDialog();
+                    using (var printTool = new DevExpress.XtraReports.UI.ReportPrintTool(report, false))
+                    {
+                        printTool.PrintDialog();
+                    }
                 }
             }
             catch (Exception ex)

@@ -1,12 +1,13 @@
 // Stand-in for the reporting engine's print tool and designer (DevExpress XtraReports).
 // Own code written from EllaTro's calls: plain Windows Forms windows over the stand-in report.
+using System;
 using System.Drawing.Printing;
 using System.Windows.Forms;
 using DevExpress.XtraReports.UI;
 
 namespace DevExpress.XtraReports.UI
 {
-    public class ReportPrintTool
+    public class ReportPrintTool : IDisposable
     {
         private readonly XtraReport report;
 
@@ -39,6 +40,13 @@ namespace DevExpress.XtraReports.UI
                 form.Controls.Add(new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, DataSource = report.GetBoundTable() });
                 form.ShowDialog();
             }
+        }
+
+        /// <summary>
+        /// Nothing to release: each window above is disposed when it closes.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

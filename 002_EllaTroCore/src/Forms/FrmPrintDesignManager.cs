@@ -486,8 +486,10 @@ namespace EllaTro.Core.Forms
                 var ds = reportRunner.ExecuteQuery(design.SqlText, parameters);
                 using (var report = reportRunner.BuildReport(design, ds, parameters))
                 {
-                    var tool = new DevExpress.XtraReports.UI.ReportPrintTool(report, false);
-                    tool.ShowRibbonPreviewDialog();
+                    using (var tool = new DevExpress.XtraReports.UI.ReportPrintTool(report, false))
+                    {
+                        tool.ShowRibbonPreviewDialog();
+                    }
                 }
             }
             catch (Exception ex)
