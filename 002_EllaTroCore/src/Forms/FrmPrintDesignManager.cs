@@ -414,22 +414,23 @@ namespace EllaTro.Core.Forms
             // A blank design name falls back to "tasarim" in the suggested file name. For example,
             // type "FAT" and name "A4" give "FAT_A4.json".
             var tasarimAdi = string.IsNullOrWhiteSpace(selected.DesignName) ? "tasarim" : selected.DesignName.Trim();
-            var dialog = new SaveFileDialog
+            using (var dialog = new SaveFileDialog
             {
                 Filter = "JSON Dosyası (*.json)|*.json",
                 FileName = $"{belgeTipi}_{tasarimAdi}.json"
-            };
-
-            if (dialog.ShowDialog() != DialogResult.OK) return;
-            try
+            })
             {
-                var singleList = new List<PrintDesign> { selected };
-                importExportService.ExportToFile(singleList, dialog.FileName);
-                MessageBox.Show("Export tamamlandı.", "Bilgi", MessageBoxButtons.OK, MessageBoxIcon.Information);
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show("Export hatası: " + ex.Message, "Hata", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                if (dialog.ShowDialog() != DialogResult.OK) return;
+                try
+                {
+                    var singleList = new List<PrintDesign> { selected };
+                    importExportService.ExportToFile(singleList, dialog.FileName);
+                    MessageBox.Show("Export tamamlandı.", "Bilgi", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Export hatası: " + ex.Message, "Hata", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
             }
         }
 
@@ -440,24 +441,26 @@ namespace EllaTro.Core.Forms
         /// </summary>
         private void btnImport_Click(object sender, EventArgs e)
         {
-            var dialog = new OpenFileDialog
+            using (var dialog = new OpenFileDialog
             {
                 Filter = "JSON Dosyası (*.json)|*.json"                
-            };
-            if (dialog.ShowDialog() != DialogResult.OK) return;
+            })
+            {
+                if (dialog.ShowDialog() != DialogResult.OK) return;
 
-            try
-            {
-                var items = importExportService.ImportFromFile(dialog.FileName, txtBelgeTipi.Text.Trim());
-                if (items.Count > 0)
+                try
                 {
-                    LoadDesigns();
+                    var items = importExportService.ImportFromFile(dialog.FileName, txtBelgeTipi.Text.Trim());
+                    if (items.Count > 0)
+                    {
+                        LoadDesigns();
+                    }
+                    MessageBox.Show("Import tamamlandı.", "Bilgi", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
-                MessageBox.Show("Import tamamlandı.", "Bilgi", MessageBoxButtons.OK, MessageBoxIcon.Information);
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show("Import hatası: " + ex.Message, "Hata", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Import hatası: " + ex.Message, "Hata", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
             }
         }
 
