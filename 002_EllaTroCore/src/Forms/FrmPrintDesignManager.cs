@@ -252,8 +252,9 @@ namespace EllaTro.Core.Forms
 
         /// <summary>
         /// Opens the stored layout, or a blank report, bound to the current SQL box text and
-        /// parameters. When the designer closes, the serialized layout is compared with the stored
-        /// one, and the user is asked before it is saved.
+        /// parameters. When the designer closes, the serialized layout is compared with the one it
+        /// opened with, so added parameters alone are no edit, and the user is asked before it is
+        /// saved.
         /// </summary>
         private void btnTasarimAc_Click(object sender, EventArgs e)
         {
@@ -308,16 +309,18 @@ namespace EllaTro.Core.Forms
                 {
                     string before;
                     string after;
+                    string opened;
                     using (var designForm = new XRDesignFormEx())
                     {
                         designForm.OpenReport(report);
+                        opened = LayoutSerializer.ToBase64(report);
                         designForm.ShowDialog(this);
                         // Serialized after the dialog closes, so it captures the edits made in the
                         // designer.
                         after = LayoutSerializer.ToBase64(report);
                     }
                     before = currentLayoutBase64;
-                    if (!string.Equals(before, after, StringComparison.Ordinal))
+                    if (!string.Equals(opened, after, StringComparison.Ordinal))
                     {
                         var result = MessageBox.Show("Tasarımı değiştirdiniz, kaydetmek ister misiniz?", "Tasarım Kaydet",
                             MessageBoxButtons.YesNo, MessageBoxIcon.Question);
