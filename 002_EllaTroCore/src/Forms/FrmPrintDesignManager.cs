@@ -738,7 +738,8 @@ namespace EllaTro.Core.Forms
         }
 
         /// <summary>
-        /// Returns false only when the user cancels, which keeps the grid on the current design.
+        /// Returns false when the user cancels or the save fails, which keeps the grid on the current
+        /// design.
         /// Only SQL and design-name edits set isDirty; toggling Default or changing the layout does
         /// not. Answering No discards the edits by clearing the flag.
         /// </summary>
@@ -752,8 +753,17 @@ namespace EllaTro.Core.Forms
             if (result == DialogResult.Yes)
             {
                 // SQL'i kaydet. The grid is still inside the click, so it is reloaded only once the
-                // click is done, with the design shown by then selected again.
-                SaveCurrentDesign(null, false, false);
+                // click is done, with the design shown by then selected again. A failed save keeps
+                // the edits and stays on the current design, as Cancel does.
+                try
+                {
+                    SaveCurrentDesign(null, false, false);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Kaydetme sırasında hata oluştu: " + ex.Message, "Hata", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return false;
+                }
                 BeginInvoke((Action)(() =>
                 {
                     var shown = currentDesign;
@@ -799,8 +809,16 @@ namespace EllaTro.Core.Forms
             };
 
             // The new row is written before the old key is deleted, so a failing Save leaves the
-            // original record in place.
-            repository.Save(design, chkDefault.Checked);
+            // original record in place, and the flag is lowered again before the error goes on.
+            try
+            {
+                repository.Save(design, chkDefault.Checked);
+            }
+            catch
+            {
+                isSaving = false;
+                throw;
+            }
 
             // Eski kaydı sil (isim/tip değiştiyse)
             if (currentDesign != null)
