@@ -22,6 +22,10 @@ namespace EllaTro.Classes
         /// Upper bound on the total wait for a batch, however often new matching jobs arrive.
         /// </summary>
         private const int BatchMaxWaitMilliseconds = 1200;
+        /// <summary>
+        /// Upper bound on the delay before a failed job is tried again.
+        /// </summary>
+        private const int MaxRetryDelaySeconds = 300;
 
         private readonly LocalPrintJobStore store;
         private Thread worker;
@@ -106,7 +110,7 @@ namespace EllaTro.Classes
 
             try
             {
-                var repository = new PrintDesignRepository((SqlConnection)null);
+                var repository = new PrintDesignRepository(null);
                 var context = ResolveJobContext(job, repository);
                 var design = context.Design;
                 var printerName = context.PrinterName;
@@ -476,7 +480,7 @@ namespace EllaTro.Classes
             job.Status = LocalPrintJobStatus.Pending;
             // The delay doubles per retry and is capped at 300 s. Retry 1 gives 10 s, retry 2
             // gives 20 s, retry 5 gives 160 s, and retry 6 or later gives 300 s.
-            var seconds = Math.Min(BatchQuietWindowMilliseconds, (int)Math.Pow(2, Math.Min(job.RetryCount, 8)) * 5);
+            var seconds = Math.Min(MaxRetryDelaySeconds, (int)Math.Pow(2, Math.Min(job.RetryCount, 8)) * 5);
             job.NextAttemptAt = DateTime.Now.AddSeconds(seconds);
             job.Error = error;
         }
