@@ -579,7 +579,7 @@ namespace EllaTro.Core.Forms
         /// </summary>
         private PrintParameters CollectParameters()
         {
-            var pars = new PrintParameters
+            return new PrintParameters
             {
                 Date1 = dtDate1.Checked ? dtDate1.Value.Date : (DateTime?)null,
                 Date2 = dtDate2.Checked ? dtDate2.Value.Date : (DateTime?)null,
@@ -592,7 +592,6 @@ namespace EllaTro.Core.Forms
                 Param5 = txtParam5.Text,
                 DepoNo = txtDepoNo.Text
             };
-            return pars;
         }
 
         /// <summary>
