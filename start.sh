@@ -7,10 +7,10 @@ cd "$(dirname "$0")"
 database="${1:-data/erp.sqlite}"
 port="${2:-1433}"
 mkdir -p "$(dirname "$database")"
-dotnet build 001_EllaTro/EllaTro.csproj -nologo -v q
+dotnet build EllaTro/EllaTro.csproj -nologo -v q
 dotnet build stubs/SqlServerStandIn/SqlServerStandIn.csproj -nologo -v q
 mono stubs/SqlServerStandIn/bin/Debug/net48/SqlServerStandIn.exe "$database" "$port" &
 standin=$!
 trap 'kill $standin 2>/dev/null' EXIT
 export PATH="$PWD/stubs/powershell:$PATH" MONO_IOMAP=all
-mono 001_EllaTro/bin/Debug/net48/EllaTro.exe
+mono EllaTro/bin/Debug/net48/EllaTro.exe
