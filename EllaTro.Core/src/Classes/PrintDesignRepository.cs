@@ -115,13 +115,15 @@ namespace EllaTro.Core.Classes
             lock (SyncRoot)
             {
                 var package = LoadPackage();
+                var belgeTipi = design.BelgeTipi.Trim();
+                var designName = design.DesignName.Trim();
 
                 var existing = package.Designs.FirstOrDefault(x =>
-                    string.Equals(x.BelgeTipi, design.BelgeTipi.Trim(), StringComparison.OrdinalIgnoreCase) &&
-                    string.Equals(x.DesignName, design.DesignName.Trim(), StringComparison.OrdinalIgnoreCase));
+                    string.Equals(x.BelgeTipi, belgeTipi, StringComparison.OrdinalIgnoreCase) &&
+                    string.Equals(x.DesignName, designName, StringComparison.OrdinalIgnoreCase));
 
                 var hasDefault = package.Designs.Any(x =>
-                    string.Equals(x.BelgeTipi, design.BelgeTipi.Trim(), StringComparison.OrdinalIgnoreCase) && x.IsDefault);
+                    string.Equals(x.BelgeTipi, belgeTipi, StringComparison.OrdinalIgnoreCase) && x.IsDefault);
 
                 // A design becomes default when forced, when its type has no default yet, or when
                 // it was already default.
@@ -138,8 +140,8 @@ namespace EllaTro.Core.Classes
                     // its stored spelling.
                     existing = new PrintDesign
                     {
-                        BelgeTipi = design.BelgeTipi.Trim(),
-                        DesignName = design.DesignName.Trim(),
+                        BelgeTipi = belgeTipi,
+                        DesignName = designName,
                         CreatedOn = design.CreatedOn == DateTime.MinValue ? now : design.CreatedOn
                     };
                     package.Designs.Add(existing);
