@@ -763,13 +763,7 @@ namespace EllaTro.Core.Forms
                     MessageBox.Show("Kaydetme sırasında hata oluştu: " + ex.Message, "Hata", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return false;
                 }
-                BeginInvoke((Action)(() =>
-                {
-                    var shown = currentDesign;
-                    LoadDesigns();
-                    currentDesign = shown;
-                    ReselectCurrentDesign();
-                }));
+                BeginInvoke((Action)ReloadDesignsKeepingCurrent);
             }
             else
             {
@@ -844,11 +838,7 @@ namespace EllaTro.Core.Forms
 
             if (reload)
             {
-                LoadDesigns();
-                // LoadDesigns always selects and fills the first row, so the saved design has to be
-                // made current and selected again afterwards.
-                currentDesign = design;
-                ReselectCurrentDesign();
+                ReloadDesignsKeepingCurrent();
             }
 
             isDirty = false;
@@ -856,6 +846,18 @@ namespace EllaTro.Core.Forms
 
             if (showInfo)
                 MessageBox.Show("Kaydedildi.", "Bilgi", MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+
+        /// <summary>
+        /// LoadDesigns always selects and fills the first row, so the design shown before has to be
+        /// made current and selected again afterwards.
+        /// </summary>
+        private void ReloadDesignsKeepingCurrent()
+        {
+            var shown = currentDesign;
+            LoadDesigns();
+            currentDesign = shown;
+            ReselectCurrentDesign();
         }
 
         private void ReselectCurrentDesign()
